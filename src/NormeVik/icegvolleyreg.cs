@@ -1,0 +1,28 @@
+using Landfall.TABS;
+using UnityEngine;
+
+namespace NormeVik
+{
+    public static class icegvolreg
+    {
+        public static void register()
+        {
+            GameObject abilityobj = abilityregistrar.addabilitatrat("VelbeTro Volley", 1);
+
+            icegvolleyball vol = abilityobj.AddComponent<icegvolleyball>();
+            vol.range = plugin.volleyrange.Value;
+            vol.enabled = false;
+
+            abilityregistrar.randajcooldown(
+                abilityobj,
+                plugin.volleycooldown.Value,
+                plugin.volleyrange.Value,
+                vol.TriggerFromEvent);
+
+            abilityobj.AddComponent<icegonlyifequip>();
+
+            DatabaseID guid = new DatabaseID(738209400, 1);
+            abilityregistrar.registerintodatabase(abilityobj, guid);
+        }
+    }
+}
