@@ -78,13 +78,11 @@ namespace Landfall.TABS
     [Serializable]
     public class DatabaseEntity
     {
-        public WorkshopContentType contentType;
         public DatabaseID GUID;
         public string Name;
 
         public DatabaseEntity(WorkshopContentType contentType)
         {
-            this.contentType = contentType;
         }
     }
 

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
