@@ -10,7 +10,7 @@ using UnityEngine.Events;
 
 namespace Landfall.TABS.Workshop
 {
-    public enum WorkshopContentType { Unit, Faction, Body }
+    public enum WorkshopContentType { Body }
 }
 
 namespace DM

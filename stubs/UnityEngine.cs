@@ -10,7 +10,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52 }
+    public enum HideFlags { DontSave = 52 }
 
     public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
