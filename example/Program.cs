@@ -48,6 +48,7 @@ foreach (Unit unit in new[] { bare, rigged })
 }
 
 Unit archer = unitspawner.spawn("Archer", Vector3.zero, true, 2);
+archer.Team = Team.Blue;
 unitspawner.spawn("Near", new Vector3(4f, 0f, 0f), true, 0);
 unitspawner.spawn("Far", new Vector3(0f, 0f, 10f), true, 0);
 Object.Instantiate(move(1), archer.transform);

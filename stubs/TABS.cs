@@ -75,6 +75,8 @@ namespace Landfall.TABS
 {
     public record struct DatabaseID(int modID, int localID);
 
+    public enum Team { Red, Blue }
+
     [Serializable]
     public class DatabaseEntity
     {
@@ -134,7 +136,7 @@ namespace Landfall.TABS
                     else
                     {
                         all &= torso != null && FindObjectsOfType<DataHandler>().Any(other => other.torso != null
-                            && other.transform.root != transform.root
+                            && !other.Dead && other.GetComponent<Unit>()?.Team != transform.root.GetComponent<Unit>()?.Team
                             && Vector3.Distance(other.torso.position, torso.position) <= condition.value);
                     }
                 }
@@ -158,6 +160,7 @@ namespace Landfall.TABS
     public class DataHandler : MonoBehaviour
     {
         public float cantFallForSeconds;
+        public bool Dead;
         public RigidbodyHolder allRigs;
         public Transform torso;
         public Rigidbody mainRig;
@@ -165,6 +168,7 @@ namespace Landfall.TABS
 
     public class Unit : MonoBehaviour
     {
+        public Team Team;
         public DataHandler data;
         public WeaponHandler WeaponHandler;
         public HoldingHandler holdingHandler;

@@ -120,15 +120,9 @@ namespace UnityEngine
                 return value == null ? null : map[value];
             }
             Type type = value.GetType();
-            if (value is UnityEvent e)
+            if (value is UnityEvent)
             {
-                var copy = new UnityEvent();
-                foreach (UnityAction call in e.calls)
-                {
-                    copy.AddListener(call.Target != null && map.TryGetValue(call.Target, out object t)
-                        ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), t, call.Method) : call);
-                }
-                return copy;
+                return new UnityEvent(); // listeners added at runtime are not serialized, so a copy holds none
             }
             if (value is Array array)
             {
@@ -460,6 +454,8 @@ namespace UnityEngine.Events
         internal List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => calls.Add(call);
+
+        public void RemoveListener(UnityAction call) => calls.Remove(call);
 
         public void Invoke()
         {

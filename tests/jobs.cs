@@ -99,6 +99,9 @@ public class jobs : IDisposable
     {
         load("[VelbeTroVolley]\narrowcount = 3\n");
         Unit archer = unitspawner.spawn("Archer", Vector3.zero, true, 2);
+        archer.Team = Team.Blue;
+        unitspawner.spawn("Ally", new Vector3(0f, 0f, 2f), true, 0).Team = Team.Blue;
+        unitspawner.spawn("Dead", new Vector3(0f, 0f, 3f), true, 0).data.Dead = true;
         unitspawner.spawn("Far", new Vector3(0f, 0f, 8f), true, 0);
         unitspawner.spawn("Near", new Vector3(4f, 0f, 0f), true, 0);
         equip(1, archer);
@@ -113,7 +116,7 @@ public class jobs : IDisposable
     public void volley_fires_one_shot_when_arrowcount_is_zero()
     {
         load("[VelbeTroVolley]\narrowcount = 0\n");
-        unitspawner.spawn("Target", new Vector3(4f, 0f, 0f), true, 0);
+        unitspawner.spawn("Target", new Vector3(4f, 0f, 0f), true, 0).Team = Team.Blue;
         equip(1, unitspawner.spawn("Archer", Vector3.zero, true, 2)).GetComponent<icegvolleyball>().TriggerFromEvent();
         frames(10);
         Assert.Single(shots());
@@ -123,9 +126,9 @@ public class jobs : IDisposable
     public void volley_fires_nothing_without_a_unit_in_range_or_a_range_weapon()
     {
         load();
-        unitspawner.spawn("Target", new Vector3(20f, 0f, 0f), true, 0);
+        unitspawner.spawn("Target", new Vector3(20f, 0f, 0f), true, 0).Team = Team.Blue;
         equip(1, unitspawner.spawn("Archer", Vector3.zero, true, 2)).GetComponent<icegvolleyball>().TriggerFromEvent();
-        unitspawner.spawn("Close", new Vector3(0f, 0f, 50f), true, 0);
+        unitspawner.spawn("Close", new Vector3(0f, 0f, 50f), true, 0).Team = Team.Blue;
         equip(1, unitspawner.spawn("Unarmed", new Vector3(0f, 0f, 52f), true, 0)).GetComponent<icegvolleyball>().TriggerFromEvent();
         frames(10);
         Assert.Empty(shots());

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.Events;
 using Landfall.TABS;
 
 namespace NormeVik
@@ -15,6 +16,11 @@ namespace NormeVik
             dadada = transform.root.GetComponentInChildren<DataHandler>();
             unit_self = transform.root.GetComponent<Unit>();
             rangeweapons = unit_self?.GetComponentsInChildren<RangeWeapon>();
+
+            // a listener added at runtime is not copied with the object: bind this copy's own
+            UnityEvent turnon = GetComponent<ConditionalEvent>().events[0].turnOnEvent;
+            turnon.RemoveListener(TriggerFromEvent);
+            turnon.AddListener(TriggerFromEvent);
         }
 
         public void TriggerFromEvent()
@@ -87,13 +93,13 @@ namespace NormeVik
             for (int i = 0; i < colliders.Length; i++)
             {
                 Unit candidate = colliders[i].GetComponentInParent<Unit>();
-                if (candidate == null || candidate == unit_self)
+                if (candidate == null || candidate == unit_self || candidate.Team == unit_self?.Team)
                 {
                     continue;
                 }
 
                 DataHandler thing = candidate.GetComponentInChildren<DataHandler>();
-                if (thing == null || thing.torso == null)
+                if (thing == null || thing.torso == null || thing.Dead)
                 {
                     continue;
                 }
