@@ -51,6 +51,10 @@ Unit archer = unitspawner.spawn("Archer", Vector3.zero, true, 2);
 archer.Team = Team.Blue;
 unitspawner.spawn("Near", new Vector3(4f, 0f, 0f), true, 0);
 unitspawner.spawn("Far", new Vector3(0f, 0f, 10f), true, 0);
+unitspawner.spawn("Ally", new Vector3(-2f, 0f, 2f), true, 0).Team = Team.Blue;
+unitspawner.spawn("Dead", new Vector3(2f, 0f, -2f), true, 0).data.Dead = true;
+Console.WriteLine($"J4 around the Blue Archer: {string.Join(", ", Object.FindObjectsOfType<Unit>().Where(u => u != archer && u.transform.position.magnitude < 20f)
+    .Select(u => $"{u.gameObject.name} {u.Team}{(u.data.Dead ? " dead" : "")} {u.transform.position.magnitude:0.0}m"))}");
 Object.Instantiate(move(1), archer.transform);
 var seen = new HashSet<Rigidbody>();
 for (int i = 0; i < 300; i++)
