@@ -5,10 +5,8 @@ using System;
 using System.Collections;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Landfall.TABS;
-using DM;
 
 namespace NormeVik
 {
