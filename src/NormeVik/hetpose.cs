@@ -5,13 +5,13 @@ namespace NormeVik
 {
     public class hetpose : MonoBehaviour
     {
-        private DataHandler dadada;
+        private DataHandler data;
         private Rigidbody[] lockedrigs;
         private SetGlobalJointSettings jointSettings;
 
         private void Awake()
         {
-            dadada = transform.root.GetComponentInChildren<DataHandler>();
+            data = transform.root.GetComponentInChildren<DataHandler>();
             Unit unit = transform.root.GetComponent<Unit>();
             if (unit != null)
             {
@@ -31,9 +31,9 @@ namespace NormeVik
 
         private void FixedUpdate()
         {
-            if (dadada == null)
+            if (data == null)
             {
-                dadada = transform.root.GetComponentInChildren<DataHandler>();
+                data = transform.root.GetComponentInChildren<DataHandler>();
                 return;
             }
 
@@ -42,7 +42,7 @@ namespace NormeVik
                 lockhimup();
             }
 
-            dadada.cantFallForSeconds = Mathf.Max(dadada.cantFallForSeconds, 0.5f);
+            data.cantFallForSeconds = Mathf.Max(data.cantFallForSeconds, 0.5f);
 
             for (int i = 0; i < lockedrigs.Length; i++)
             {
@@ -57,12 +57,12 @@ namespace NormeVik
 
         private void lockhimup()
         {
-            if (dadada == null || dadada.allRigs == null || dadada.allRigs.AllRigs == null)
+            if (data == null || data.allRigs == null || data.allRigs.AllRigs == null)
             {
                 return;
             }
 
-            lockedrigs = dadada.allRigs.AllRigs;
+            lockedrigs = data.allRigs.AllRigs;
 
             if (jointSettings != null)
             {

@@ -7,13 +7,13 @@ namespace NormeVik
 {
     public class icegvolleyball : MonoBehaviour
     {
-        private DataHandler dadada;
+        private DataHandler data;
         private RangeWeapon[] rangeweapons;
         private Unit unit_self;
 
         private void Awake()
         {
-            dadada = transform.root.GetComponentInChildren<DataHandler>();
+            data = transform.root.GetComponentInChildren<DataHandler>();
             unit_self = transform.root.GetComponent<Unit>();
             rangeweapons = unit_self?.GetComponentsInChildren<RangeWeapon>();
 
@@ -25,7 +25,7 @@ namespace NormeVik
 
         public void TriggerFromEvent()
         {
-            Rigidbody target = nearestotorso(range);
+            Rigidbody target = nearesttorso(range);
             if (target == null)
             {
                 return;
@@ -44,10 +44,10 @@ namespace NormeVik
                 return;
             }
 
-            StartCoroutine(firvol(target));
+            StartCoroutine(firevolley(target));
         }
 
-        private IEnumerator firvol(Rigidbody targetrig)
+        private IEnumerator firevolley(Rigidbody targetrig)
         {
             int shots = Mathf.Max(1, plugin.volleyarrowcount.Value);
             float stagger = Mathf.Max(0f, plugin.volleystagger.Value);
@@ -77,14 +77,14 @@ namespace NormeVik
             }
         }
 
-        private Rigidbody nearestotorso(float searchradius)
+        private Rigidbody nearesttorso(float searchradius)
         {
-            if (dadada == null || dadada.torso == null)
+            if (data == null || data.torso == null)
             {
                 return null;
             }
 
-            Vector3 origin = dadada.torso.position;
+            Vector3 origin = data.torso.position;
             Collider[] colliders = Physics.OverlapSphere(origin, searchradius);
 
             Rigidbody best = null;
@@ -98,17 +98,17 @@ namespace NormeVik
                     continue;
                 }
 
-                DataHandler thing = candidate.GetComponentInChildren<DataHandler>();
-                if (thing == null || thing.torso == null || thing.Dead)
+                DataHandler candidatedata = candidate.GetComponentInChildren<DataHandler>();
+                if (candidatedata == null || candidatedata.torso == null || candidatedata.Dead)
                 {
                     continue;
                 }
 
-                float distance = Vector3.Distance(origin, thing.torso.position);
+                float distance = Vector3.Distance(origin, candidatedata.torso.position);
                 if (distance < bestdist)
                 {
                     bestdist = distance;
-                    best = thing.torso.GetComponent<Rigidbody>();
+                    best = candidatedata.torso.GetComponent<Rigidbody>();
                 }
             }
 

@@ -5,12 +5,12 @@ namespace NormeVik
 {
     public class thiswassupposedtobeatpose : MonoBehaviour
     {
-        private DataHandler dadada;
+        private DataHandler data;
         private Rigidbody[] lockedrigs;
 
         private void Awake()
         {
-            dadada = transform.root.GetComponentInChildren<DataHandler>();
+            data = transform.root.GetComponentInChildren<DataHandler>();
         }
 
         private void OnEnable()
@@ -25,9 +25,9 @@ namespace NormeVik
 
         private void FixedUpdate()
         {
-            if (dadada == null)
+            if (data == null)
             {
-                dadada = transform.root.GetComponentInChildren<DataHandler>();
+                data = transform.root.GetComponentInChildren<DataHandler>();
                 return;
             }
 
@@ -36,17 +36,17 @@ namespace NormeVik
                 lockhimup();
             }
 
-            dadada.cantFallForSeconds = Mathf.Max(dadada.cantFallForSeconds, 0.5f);
+            data.cantFallForSeconds = Mathf.Max(data.cantFallForSeconds, 0.5f);
         }
 
         private void lockhimup()
         {
-            if (dadada == null || dadada.allRigs == null || dadada.allRigs.AllRigs == null)
+            if (data == null || data.allRigs == null || data.allRigs.AllRigs == null)
             {
                 return;
             }
 
-            lockedrigs = dadada.allRigs.AllRigs;
+            lockedrigs = data.allRigs.AllRigs;
 
             for (int i = 0; i < lockedrigs.Length; i++)
             {
