@@ -22,7 +22,7 @@ namespace NormeVik
             icegtposeregistration.register();
         }
 
-        public static GameObject addabilitatrat(string name, int localid)
+        public static GameObject addability(string name, int localid)
         {
             GameObject obj = new GameObject(name);
             obj.SetActive(false);
@@ -50,7 +50,7 @@ namespace NormeVik
             return obj;
         }
 
-        public static void randajcooldown(GameObject obj, float cooldown, float range, UnityAction listener)
+        public static void addcooldownevent(GameObject obj, float cooldown, float range, UnityAction listener)
         {
             ConditionalEvent conditional = obj.AddComponent<ConditionalEvent>();
             conditional.enabled = false;

@@ -7,13 +7,13 @@ namespace NormeVik
     {
         public static void register()
         {
-            GameObject abilityobj = abilityregistrar.addabilitatrat("VelbeTro Volley", 1);
+            GameObject abilityobj = abilityregistrar.addability("VelbeTro Volley", 1);
 
             icegvolleyball vol = abilityobj.AddComponent<icegvolleyball>();
             vol.range = plugin.volleyrange.Value;
             vol.enabled = false;
 
-            abilityregistrar.randajcooldown(
+            abilityregistrar.addcooldownevent(
                 abilityobj,
                 plugin.volleycooldown.Value,
                 plugin.volleyrange.Value,
