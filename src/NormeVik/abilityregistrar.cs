@@ -18,7 +18,7 @@ namespace NormeVik
                 yield return null;
             }
 
-            icegvolreg.register();
+            icegvolleyreg.register();
             icegtposeregistration.register();
         }
 

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace NormeVik
 {
-    public static class icegvolreg
+    public static class icegvolleyreg
     {
         public static void register()
         {
