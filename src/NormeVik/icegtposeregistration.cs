@@ -8,18 +8,14 @@ namespace NormeVik
         public static void register()
         {
             GameObject tPoseObj = abilityregistrar.addability("T-Pose", 3);
-            hetpose worker = tPoseObj.AddComponent<hetpose>();
-            worker.enabled = false;
+            tPoseObj.AddComponent<hetpose>().enabled = false;
             tPoseObj.AddComponent<icegonlyifequip>();
-            DatabaseID guidTPose = new DatabaseID(738209400, 3);
-            abilityregistrar.registerintodatabase(tPoseObj, guidTPose);
+            abilityregistrar.registerintodatabase(tPoseObj, new DatabaseID(738209400, 3));
 
             GameObject flyObj = abilityregistrar.addability("how velbetro be moving", 2);
-            thiswassupposedtobeatpose worker2 = flyObj.AddComponent<thiswassupposedtobeatpose>();
-            worker2.enabled = false;
+            flyObj.AddComponent<thiswassupposedtobeatpose>().enabled = false;
             flyObj.AddComponent<icegonlyifequip>();
-            DatabaseID guidFly = new DatabaseID(738209400, 2);
-            abilityregistrar.registerintodatabase(flyObj, guidFly);
+            abilityregistrar.registerintodatabase(flyObj, new DatabaseID(738209400, 2));
         }
     }
 }

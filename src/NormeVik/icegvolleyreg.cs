@@ -21,8 +21,7 @@ namespace NormeVik
 
             abilityobj.AddComponent<icegonlyifequip>();
 
-            DatabaseID guid = new DatabaseID(738209400, 1);
-            abilityregistrar.registerintodatabase(abilityobj, guid);
+            abilityregistrar.registerintodatabase(abilityobj, new DatabaseID(738209400, 1));
         }
     }
 }
