@@ -84,7 +84,7 @@ void show(string when)
     }
 }
 show("equipped");
-posed.GetComponentInChildren<hetpose>().enabled = false;
+posed.GetComponentInChildren<tpose>().enabled = false;
 mover.GetComponentInChildren<thiswassupposedtobeatpose>().enabled = false;
 show("disabled");
 

@@ -89,7 +89,7 @@ public class jobs : IDisposable
     public void a_move_stays_inert_off_a_unit_and_wakes_on_one()
     {
         load();
-        Assert.False(move(1).GetComponent<icegvolleyball>().enabled || move(1).GetComponent<ConditionalEvent>().enabled || move(3).GetComponent<hetpose>().enabled);
+        Assert.False(move(1).GetComponent<icegvolleyball>().enabled || move(1).GetComponent<ConditionalEvent>().enabled || move(3).GetComponent<tpose>().enabled);
         GameObject equipped = equip(1, unitspawner.spawn("Archer", Vector3.zero, true, 1));
         Assert.True(equipped.GetComponent<icegvolleyball>().enabled && equipped.GetComponent<ConditionalEvent>().enabled);
     }
@@ -139,7 +139,7 @@ public class jobs : IDisposable
     {
         load();
         Unit unit = unitspawner.spawn("Posed", Vector3.zero, false, 0);
-        hetpose pose = equip(3, unit).GetComponent<hetpose>();
+        tpose pose = equip(3, unit).GetComponent<tpose>();
         unit.data.mainRig.velocity = new Vector3(0f, 3f, 0f);
         frames(1);
         Assert.All(unit.data.allRigs.AllRigs, r => Assert.True(r.constraints == RigidbodyConstraints.FreezeAll && r.freezeRotation && r.velocity.magnitude == 0f));

@@ -23,7 +23,7 @@ namespace NormeVik
             for (int i = 0; i < all.Length; i++)
             {
                 MonoBehaviour c = all[i];
-                if (c is icegvolleyball || c is hetpose || c is thiswassupposedtobeatpose)
+                if (c is icegvolleyball || c is tpose || c is thiswassupposedtobeatpose)
                 {
                     c.enabled = isbody;
                 }

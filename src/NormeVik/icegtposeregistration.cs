@@ -8,7 +8,7 @@ namespace NormeVik
         public static void register()
         {
             GameObject tPoseObj = abilityregistrar.addability("T-Pose", 3);
-            tPoseObj.AddComponent<hetpose>().enabled = false;
+            tPoseObj.AddComponent<tpose>().enabled = false;
             tPoseObj.AddComponent<icegonlyifequip>();
             abilityregistrar.registerintodatabase(tPoseObj, new DatabaseID(738209400, 3));
 

@@ -3,7 +3,7 @@ using Landfall.TABS;
 
 namespace NormeVik
 {
-    public class hetpose : MonoBehaviour
+    public class tpose : MonoBehaviour
     {
         private DataHandler data;
         private Rigidbody[] lockedrigs;
